@@ -1,0 +1,7 @@
+namespace AutomationMachine.Data.Configuration
+{
+    public class LogFileMaintenanceConfiguration
+    {
+        public int AmountOfDaysToKeepFiles { get; set; }
+    }
+}

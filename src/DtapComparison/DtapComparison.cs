@@ -1,0 +1,10 @@
+namespace AutomationMachine.Data.DtapComparison
+{
+    public enum DtapComparison
+    {
+        Added,
+        Changed,
+        Removed,
+        Different
+    }
+}

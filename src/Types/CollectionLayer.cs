@@ -1,0 +1,7 @@
+namespace AutomationMachine.Data.Types
+{
+    public class CollectionLayer
+    {
+        public Layer Layer { get; set; }
+    }
+}

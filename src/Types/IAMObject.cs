@@ -1,0 +1,10 @@
+using System;
+
+namespace AutomationMachine.Data.Types
+{
+    public interface IAMObject
+    {
+        Guid Id { get; }
+        string Name { get; }
+    }
+}

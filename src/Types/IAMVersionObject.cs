@@ -1,0 +1,10 @@
+using System;
+
+namespace AutomationMachine.Data.Types
+{
+    public interface IAMVersionObject
+    {
+        Guid Id { get; }
+        AMVersion Version { get; }
+    }
+}

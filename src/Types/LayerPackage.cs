@@ -1,0 +1,7 @@
+namespace AutomationMachine.Data.Types
+{
+    public class LayerPackage
+    {
+        public Package Package { get; set; }
+    }
+}
