@@ -713,7 +713,7 @@ namespace AutomationMachine.Data
                 result.Add(new UILayer(layer, DtapComparison.DtapComparison.Added));
             }
 
-            foreach (CollectionLayer collectionLayer in targetCollection.Layers.Where(collectionLayer => result.All(i => i.Item.Layer.Id != collectionLayer.Layer.Id)))
+            foreach (CollectionLayer collectionLayer in targetCollection.Layers.Where(collectionLayer => sourceCollection.Layers.All(i => i.Layer.Id != collectionLayer.Layer.Id)))
             {
                 result.Add(new UILayer(collectionLayer, DtapComparison.DtapComparison.Removed));
             }
@@ -741,7 +741,7 @@ namespace AutomationMachine.Data
                 result.Add(new UIPackage(package, DtapComparison.DtapComparison.Added));
             }
 
-            foreach (LayerPackage layerPackage in targetLayer.Packages.Where(layerPackage => result.All(l => l.Item.Package.Id != layerPackage.Package.Id)))
+            foreach (LayerPackage layerPackage in targetLayer.Packages.Where(layerPackage => sourceLayer.Packages.All(l => l.Package.Id != layerPackage.Package.Id)))
             {
                 result.Add(new UIPackage(layerPackage, DtapComparison.DtapComparison.Removed));
             }

@@ -209,6 +209,68 @@ namespace AutomationMachine.Data.Tests
         }
         #endregion
 
+        #region comparison
+        private readonly Guid[] _packages = { Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid() };
+        private readonly Guid[] _layers = { Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid() };
+        private readonly Guid[] _variables = { Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid() };
+        private readonly Guid _collection = Guid.NewGuid();
+
+        // The source holds package 0, 1 (version 2) and 2, layer 0 (version 2) over them, layers 1 and 2, and
+        // the collection (version 2) over the layers with variables 0 and 1. The target holds packages 0, 1
+        // and 3, layer 0 over them, layers 1 and 3, and the collection over them with variables 1 and 2.
+        private void GetComparedDifferences(out List<IAMVersionObject> sourceObjects, out List<IAMVersionObject> targetObjects)
+        {
+            EnvironmentDataManager manager = new EnvironmentDataManager(_share);
+            Environment source = AddEnvironment(manager, "Source", "SRC", 1);
+            Environment target = AddEnvironment(manager, "Target", "TGT", 2);
+            foreach (Environment environment in new[] { source, target })
+            {
+                bool isSource = environment == source;
+                int only = isSource ? 2 : 3;
+                WriteChild(environment, "Package", _packages[0], "1");
+                WriteChild(environment, "Package", _packages[1], isSource ? "2" : "1");
+                WriteChild(environment, "Package", _packages[only], "1");
+                WriteChild(environment, "Layer", _layers[0], isSource ? "2" : "1", IdList("Packages", "PackageId", _packages[0], _packages[1], _packages[only]));
+                WriteChild(environment, "Layer", _layers[1], "1");
+                WriteChild(environment, "Layer", _layers[only], "1");
+                WriteChild(environment, "Collection", _collection, isSource ? "2" : "1", IdList("Layers", "LayerId", _layers[0], _layers[1], _layers[only]),
+                    new XElement("OverriddenVariables", new[] { isSource ? 0 : 1, isSource ? 1 : 2 }.Select(v => new XElement("OverriddenVariable", new XElement("Id", _variables[v]), new XElement("Value", environment.Prefix + v)))));
+            }
+            manager.GetDifferences(source.Id, target.Id, out sourceObjects, out targetObjects);
+        }
+
+        [Fact]
+        public void GetDifferencesReturnsWhatTheOtherSideLacksOrHoldsAtAnotherVersion()
+        {
+            List<IAMVersionObject> sourceObjects;
+            List<IAMVersionObject> targetObjects;
+            GetComparedDifferences(out sourceObjects, out targetObjects);
+
+            Assert.Equal(new[] { "Collection", "Layer", "Layer", "Package", "Package" }, sourceObjects.Select(o => o.GetType().Name));
+            Assert.Equal(new[] { _collection, _layers[0], _layers[2], _packages[1], _packages[2] }.OrderBy(id => id), sourceObjects.Select(o => o.Id).OrderBy(id => id));
+            Assert.Equal(new[] { "Collection", "Layer", "Layer", "Package", "Package" }, targetObjects.Select(o => o.GetType().Name));
+            Assert.Equal(new[] { _collection, _layers[0], _layers[3], _packages[1], _packages[3] }.OrderBy(id => id), targetObjects.Select(o => o.Id).OrderBy(id => id));
+        }
+
+        [Fact]
+        public void CollectionsFromGetDifferencesCompareTheirVariablesLayersAndPackages()
+        {
+            List<IAMVersionObject> sourceObjects;
+            List<IAMVersionObject> targetObjects;
+            GetComparedDifferences(out sourceObjects, out targetObjects);
+            EnvironmentDataManager manager = new EnvironmentDataManager(_share);
+            Collection source = sourceObjects.OfType<Collection>().Single();
+            Collection target = targetObjects.OfType<Collection>().Single();
+
+            Assert.Equal(new[] { "0 Added SRC0 ", "1 Changed SRC1 TGT1", "2 Removed  TGT2" },
+                manager.GetOverriddenValues(source, target).Select(v => string.Format("{0} {1} {2} {3}", Array.IndexOf(_variables, v.Item.Id), v.Comparison, v.SourceValue, v.TargetValue)));
+            Assert.Equal(new[] { "0 Different", "2 Added", "3 Removed" },
+                manager.CompareCollectionLayers(source, target).Select(l => string.Format("{0} {1}", Array.IndexOf(_layers, l.Item.Layer.Id), l.Comparison)));
+            Assert.Equal(new[] { "1 Different", "2 Added", "3 Removed" },
+                manager.CompareLayerPackages(source.Layers[0].Layer, target.Layers[0].Layer).Select(p => string.Format("{0} {1}", Array.IndexOf(_packages, p.Item.Package.Id), p.Comparison)));
+        }
+        #endregion
+
         #region dtap chains and licence
         [Fact]
         public void DtapChainsAreAddedWithTheirReportFileReadEditedAndDeleted()
