@@ -140,12 +140,21 @@ namespace AutomationMachine.Data
                 List<AmServer> amServersList = configurationRootElement?.Element(AmServersRootElementName)?.Elements(AmServerElementName)
                     .Select(e =>
                     {
-                        AmServer amServer = (AmServer)DeserializeXElementToObject(e, typeof(AmServer));
-                        // Address is set from Url on every read and write, so both values agree in
-                        // memory and in the file.
-                        amServer.Address = amServer.Url;
-                        return amServer;
-                    }).ToList();
+                        try
+                        {
+                            AmServer amServer = (AmServer)DeserializeXElementToObject(e, typeof(AmServer));
+                            // Address is set from Url on every read and write, so both values agree in
+                            // memory and in the file.
+                            amServer.Address = amServer.Url;
+                            return amServer;
+                        }
+                        catch (Exception)
+                        {
+                            // An entry that cannot be read is left out; the other servers are still
+                            // returned.
+                            return null;
+                        }
+                    }).Where(amServer => amServer != null).ToList();
                 if (amServersList != null && amServersList.Any())
                 {
                     amServers.AddRange(amServersList);

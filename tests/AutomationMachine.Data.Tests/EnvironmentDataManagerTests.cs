@@ -99,6 +99,12 @@ namespace AutomationMachine.Data.Tests
 
             manager.DeleteAmServer(alpha);
             Assert.Equal(new[] { beta }, manager.GetAmServers().Select(s => s.Id));
+
+            XDocument document = XDocument.Load(Path.Combine(_share, "config.xml"));
+            document.Root.Element("AmServers").AddFirst(new XElement("AmServer", new XElement("Id", "broken"), new XElement("Url", "http://delta/am")));
+            document.Save(Path.Combine(_share, "config.xml"));
+            manager.AddAmServer(new AmServer() { Id = Guid.NewGuid(), Url = "http://BETA/other" });
+            Assert.Equal(new[] { beta }, manager.GetAmServers().Select(s => s.Id));
         }
         #endregion
 
