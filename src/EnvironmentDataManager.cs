@@ -266,17 +266,16 @@ namespace AutomationMachine.Data
                 Environments.Add(environment);
             }
 
-            // The list is sorted by OrderNumber only here. AddEnvironment and RefreshEnvironment
-            // append to the end without sorting again.
+            // The list is sorted by OrderNumber only here. AddEnvironment, and RefreshEnvironment for
+            // an environment not loaded yet, append to the end without sorting again.
             Environments = Environments.OrderBy(e => e.OrderNumber).ToList();
         }
 
         public void RefreshEnvironment(Guid environmentId, Guid dtapId)
         {
-            // The refreshed environment is appended to the end, so the OrderNumber ordering is not
-            // restored.
-            if (Environments.FirstOrDefault(e => e.Id == environmentId) != null)
-                Environments.Remove(Environments.FirstOrDefault(e => e.Id == environmentId));
+            // The refreshed environment takes the old one's place; one that was not loaded yet is
+            // appended to the end.
+            int index = Environments.FindIndex(e => e.Id == environmentId);
 
             Environment environment = ReadEnvironment(environmentId, false);
 
@@ -285,17 +284,19 @@ namespace AutomationMachine.Data
                 DtapChain dtapChain = DtapChains.FirstOrDefault(d => d.Id == dtapId);
                 if (dtapChain != null)
                 {
-                    Environment oldEnvironment = dtapChain.Environments.FirstOrDefault(e => e.Id == environmentId);
+                    int chainIndex = dtapChain.Environments.FindIndex(e => e.Id == environmentId);
 
-                    if (oldEnvironment != null)
-                        dtapChain.Environments.Remove(oldEnvironment);
-
-                    // An environment that was not yet in the chain is added to it as well.
-                    dtapChain.Environments.Add(environment);
+                    // The environment keeps its place in the chain; a chain that does not hold it
+                    // is left as it is.
+                    if (chainIndex >= 0)
+                        dtapChain.Environments[chainIndex] = environment;
                 }
             }
 
-            Environments.Add(environment);
+            if (index >= 0)
+                Environments[index] = environment;
+            else
+                Environments.Add(environment);
         }
 
         public void AddEnvironment(Environment environment)

@@ -295,6 +295,11 @@ namespace AutomationMachine.Data.Tests
             EnvironmentDataManager reader = new EnvironmentDataManager(_share);
             DtapChain read = Assert.Single(reader.DtapChains);
             Assert.Equal(new[] { development.Id, test.Id }, read.Environments.Select(e => e.Id));
+            Environment acceptance = AddEnvironment(reader, "Acceptance", "ACC", 3);
+            reader.RefreshEnvironment(development.Id, chain.Id);
+            reader.RefreshEnvironment(acceptance.Id, chain.Id);
+            Assert.Equal(new[] { development.Id, test.Id }, read.Environments.Select(e => e.Id));
+            Assert.Equal(new[] { development.Id, test.Id, acceptance.Id }, reader.Environments.Select(e => e.Id));
             read.Name = "Renamed";
             reader.EditDtapChain(chain.Id);
             Assert.Equal("Renamed", new EnvironmentDataManager(_share).DtapChains.Single().Name);
