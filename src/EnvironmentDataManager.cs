@@ -18,7 +18,7 @@ namespace AutomationMachine.Data
         private string _dataHouseKeepingRootElementName = "DataHouseKeeping";
         private const string AmServersRootElementName = "AmServers";
         private const string AmServerElementName = "AmServer";
-        private const string AmServerIdElementName = "Id";
+        private const string IdElementName = "Id";
         private int _defaultAmountOfDays = 14;
 
         private XDocument GetConfigurationDocument()
@@ -195,7 +195,7 @@ namespace AutomationMachine.Data
             XDocument document = GetConfigurationDocument();
             XElement editElement =
                 document.Root?.Element(AmServersRootElementName)?.Elements(AmServerElementName)
-                    .FirstOrDefault(e => server.Id == Guid.Parse(e.Element(AmServerIdElementName)?.Value ?? Guid.Empty.ToString()));
+                    .FirstOrDefault(e => server.Id == Guid.Parse(e.Element(IdElementName)?.Value ?? Guid.Empty.ToString()));
             if (editElement != null)
             {
                 server.Address = server.Url;
@@ -213,7 +213,7 @@ namespace AutomationMachine.Data
             XDocument document = GetConfigurationDocument();
             XElement deleteElement =
                 document.Root?.Element(AmServersRootElementName)?.Elements(AmServerElementName)
-                    .FirstOrDefault(e => id == Guid.Parse(e.Element(AmServerIdElementName)?.Value ?? Guid.Empty.ToString()));
+                    .FirstOrDefault(e => id == Guid.Parse(e.Element(IdElementName)?.Value ?? Guid.Empty.ToString()));
             if (deleteElement != null)
             {
                 deleteElement.Remove();
@@ -547,7 +547,7 @@ namespace AutomationMachine.Data
                 if (root != null)
                 {
                     XElement environments = root.Element("Environments");
-                    XElement id = root.Element(AmServerIdElementName);
+                    XElement id = root.Element(IdElementName);
                     XElement name = root.Element("Name");
                     XElement description = root.Element("Description");
 
@@ -578,7 +578,7 @@ namespace AutomationMachine.Data
             XElement dtapChainElement = new XElement
                 (
                     "DtapChain",
-                    new XElement(AmServerIdElementName, dtapChain.Id),
+                    new XElement(IdElementName, dtapChain.Id),
                     new XElement("Name", dtapChain.Name),
                     new XElement("Description", dtapChain.Description),
                     GetEnvironmentsElementAsXElement(dtapChain)
