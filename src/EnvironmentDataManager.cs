@@ -538,9 +538,9 @@ namespace AutomationMachine.Data
                 return;
             }
 
-            foreach (string environmentFile in GetElementXmlFiles(pathDtapChain))
+            foreach (string dtapChainFile in GetElementXmlFiles(pathDtapChain))
             {
-                XDocument document = XDocument.Load(environmentFile);
+                XDocument document = XDocument.Load(dtapChainFile);
 
                 XElement root = document.Root;
 
@@ -694,7 +694,7 @@ namespace AutomationMachine.Data
 
             // The first loop puts every source variable's Id into results, so only variables that
             // exist in the target alone come out as Removed.
-            foreach (OverriddenVariable overridenVariable in targetCollection.OverriddenVariables.Where(@var => results.All(i => i.Item.Id != @var.Id)))
+            foreach (OverriddenVariable overridenVariable in targetCollection.OverriddenVariables.Where(variable => results.All(i => i.Item.Id != variable.Id)))
             {
                 results.Add(new UIOverridenVariable(overridenVariable, DtapComparison.DtapComparison.Removed) { SourceValue = null, TargetValue = overridenVariable.Value });
             }
